@@ -13,7 +13,7 @@ namespace PeakOptimizer.Patches
         [HarmonyPrefix]
         public static bool OnWillRenderObject_Prefix(MirrorReflection __instance)
         {
-            if (!OptimizationConfig.MasterEnabled.Value)
+            if (!OptimizationConfig.MasterEnabled.Value || !OptimizationConfig.OptimizeMirrorRenders.Value)
             {
                 return true;
             }
