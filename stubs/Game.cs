@@ -5,7 +5,7 @@ using Unity.Mathematics;
 using UnityEngine;
 using UnityEngine.Rendering;
 
-public enum BodypartType { Hip, Torso, Head }
+public enum BodypartType { Torso, Head }
 
 public class Bodypart
 {
@@ -31,7 +31,7 @@ public class Player
 
 public class CharacterAfflictions
 {
-    public enum STATUSTYPE { Injury, Hunger, Cold }
+    public enum STATUSTYPE { Injury, Cold }
 
     private readonly Dictionary<STATUSTYPE, float> currentStatuses = new Dictionary<STATUSTYPE, float>();
 
@@ -91,7 +91,7 @@ public class Bot : MonoBehaviour
 
 public static class HelperFunctions
 {
-    public enum LayerType { AllPhysical, TerrainMap, Map }
+    public enum LayerType { AllPhysical, TerrainMap }
 
     // The first collider whose bounds the segment from-to crosses.
     public static RaycastHit LineCheck(Vector3 from, Vector3 to, LayerType layerType, float radius, QueryTriggerInteraction triggerInteraction)

@@ -6,7 +6,7 @@ namespace HorizonBasedAmbientOcclusion.Universal
     public class HBAO : VolumeComponent
     {
         public enum Resolution { Full, Half }
-        public enum Quality { Lowest, Low, Medium, High, Highest }
+        public enum Quality { Low, Medium, High }
 
         public float maxDistance = 150f;
         public float distanceFalloff = 50f;

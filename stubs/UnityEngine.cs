@@ -208,12 +208,12 @@ namespace UnityEngine
         }
     }
 
-    public enum LogType { Error, Assert, Warning, Log, Exception }
+    public enum LogType { Error, Warning = 2, Log }
     public enum StackTraceLogType { None, ScriptOnly, Full }
-    public enum CameraType { Game = 1, SceneView = 2 }
-    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
+    public enum CameraType { Game = 1 }
+    public enum QueryTriggerInteraction { UseGlobal, Ignore }
     public enum FindObjectsInactive { Exclude, Include }
-    public enum FindObjectsSortMode { None, InstanceID }
+    public enum FindObjectsSortMode { None }
 }
 
 namespace UnityEngine.Events
@@ -228,7 +228,7 @@ namespace UnityEngine.SceneManagement
         public string name;
     }
 
-    public enum LoadSceneMode { Single, Additive }
+    public enum LoadSceneMode { Single }
 
     public static class SceneManager
     {
@@ -240,7 +240,7 @@ namespace UnityEngine.SceneManagement
 
 namespace UnityEngine.Rendering
 {
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
+    public enum ShadowCastingMode { Off, On }
 
     public class Volume : MonoBehaviour
     {
