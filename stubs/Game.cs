@@ -97,9 +97,10 @@ public static class HelperFunctions
     public static RaycastHit LineCheck(Vector3 from, Vector3 to, LayerType layerType, float radius, QueryTriggerInteraction triggerInteraction)
     {
         var ray = new Ray(from, to - from);
+        float length = Vector3.Distance(from, to);
         foreach (Collider collider in Object.FindObjectsByType<Collider>(FindObjectsInactive.Exclude, FindObjectsSortMode.None))
         {
-            if (collider.bounds.IntersectRay(ray, out float distance) && distance <= Vector3.Distance(from, to))
+            if (collider.bounds.IntersectRay(ray, out float distance) && distance <= length)
             {
                 return new RaycastHit { transform = collider.transform };
             }
