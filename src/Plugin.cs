@@ -21,7 +21,7 @@ namespace PeakOptimizer
         {
             Logger = base.Logger;
 
-            // 1. Initialize and bind BepInEx configs
+            // Initialize and bind BepInEx configs
             OptimizationConfig.Initialize(this.Config);
 
             if (!OptimizationConfig.MasterEnabled.Value)
@@ -37,7 +37,7 @@ namespace PeakOptimizer
                 UnityEngine.Application.SetStackTraceLogType(UnityEngine.LogType.Warning, StackTraceLogType.None);
             }
 
-            // 2. Initialize Harmony and apply all C# patches
+            // Initialize Harmony and apply all C# patches
             try
             {
                 _harmony = new Harmony(PluginGuid);
